@@ -8,6 +8,7 @@ namespace CyneVio
     using System.Xml;
     using System.Management;
     using BBDSLicensePlatform;
+    using EWS_Capture_Processor;
 
     /// <summary>
     /// In-memory option store; values are kept decrypted here and encrypted only in the

@@ -246,13 +246,15 @@ namespace EWS_Capture_Processor
                                         if (fi.Extension.ToLower().Equals("." + s.ToLower()))
                                         {
                                             // check for duplicate files
-                                            string path = this.outputFolder + "\\" + fileName;
+                                            string name = fileName;
+                                            string path = this.outputFolder + "\\" + name;
                                             int i = 1;
                                             while (File.Exists(path))
                                             {
                                                 FileInfo finfo = new FileInfo(path);
-                                                path = path.Replace("-" + (i - 1), "");
-                                                path = path.Replace(finfo.Extension, "-" + i + finfo.Extension);
+                                                name = name.Replace("-" + (i - 1), "");
+                                                name = name.Replace(finfo.Extension, "-" + i + finfo.Extension);
+                                                path = this.outputFolder + "\\" + name;
                                                 i++;
                                             }
                                             f.Load(path);
