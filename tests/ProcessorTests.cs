@@ -68,14 +68,18 @@ namespace EWS_Capture_Processor.Tests
         {
             string inbox = CopyMailbox("mailbox");
             string processed = Directory.CreateDirectory(Path.Combine(inbox, "Archive", "Processed")).FullName;
+            // A message with no sender and an attachment with no name comes first and must not stop the rest.
+            File.WriteAllText(Path.Combine(inbox, "0-scan.eml"), "Subject: Scan\nContent-Type: multipart/mixed; boundary=\"b\"\n\n"
+                + "--b\nContent-Type: text/plain\n\nScan\n--b\nContent-Type: application/pdf\nContent-Disposition: attachment\n\n%PDF\n--b--\n");
 
             Run();
 
             Assert.Equal(new[] { "report-1.pdf", "report.pdf" }, OutputFiles().Where(f => f.EndsWith(".pdf")));
-            Assert.Equal(5, OutputFiles().Length);
+            Assert.Equal(6, OutputFiles().Length);
             Assert.StartsWith("From: Alice", File.ReadAllText(Directory.GetFiles(Output, "alice@example.com-*.eml").Single()));
+            Assert.Single(Directory.GetFiles(Output, "-*.eml"));
             Assert.Empty(Directory.GetFiles(inbox));
-            Assert.Equal(3, Directory.GetFiles(processed).Length);
+            Assert.Equal(4, Directory.GetFiles(processed).Length);
         }
 
         [Fact]

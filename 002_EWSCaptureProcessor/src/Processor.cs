@@ -165,7 +165,7 @@ namespace EWS_Capture_Processor
                 SearchFilter[] filterItems = new SearchFilter[] { new SearchFilter.IsEqualTo(EmailMessageSchema.IsRead, false) };
                 SearchFilter.SearchFilterCollection unreadFilter = new SearchFilter.SearchFilterCollection(LogicalOperator.And, filterItems);
 
-                FolderView backupFolderView = new FolderView(100);
+                FolderView backupFolderView = new FolderView(Int32.MaxValue);
                 backupFolderView.PropertySet = new PropertySet(BasePropertySet.IdOnly);
                 backupFolderView.PropertySet.Add(FolderSchema.DisplayName);
                 backupFolderView.Traversal = FolderTraversal.Deep;
@@ -210,7 +210,7 @@ namespace EWS_Capture_Processor
                                 string emlContent = message.MimeContent.ToString();
                                 byte[] byteContent = Encoding.UTF8.GetBytes(emlContent);
 
-                                string emlFile = message.From.Address.ToString() + "-" + DateTime.Now.ToString("MMddyyyyhhmmssFFFFFFF") + ".eml";
+                                string emlFile = message.From?.Address + "-" + DateTime.Now.ToString("MMddyyyyhhmmssFFFFFFF") + ".eml";
                                 string emlPath = System.IO.Path.Combine(this.outputFolder, Path.GetFileName(emlFile));
 
                                 FileStream emlStream = new FileStream(emlPath, FileMode.Create);
@@ -233,12 +233,12 @@ namespace EWS_Capture_Processor
                                     {
                                         continue;
                                     }
-                                    FileInfo fi = new FileInfo(f.Name);
                                     string fileName = Path.GetFileName(f.Name);
                                     if (String.IsNullOrEmpty(fileName) || fileName.Equals(".") || fileName.Equals(".."))
                                     {
                                         continue;
                                     }
+                                    FileInfo fi = new FileInfo(f.Name);
 
                                     foreach (String s in extentionTypes)
                                     {

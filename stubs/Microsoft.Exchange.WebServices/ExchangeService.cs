@@ -253,7 +253,7 @@ namespace Microsoft.Exchange.WebServices.Data
         {
             MimeContent = File.ReadAllText(path);
             mime = MimeMessage.Load(path);
-            From = new EmailAddress(mime.From.Mailboxes.Select(m => m.Address).FirstOrDefault());
+            From = mime.From.Mailboxes.Select(m => new EmailAddress(m.Address)).FirstOrDefault();
             Attachments = mime.Attachments.OfType<MimePart>().Select(p => new FileAttachment(p)).ToList();
             IsRead = mime.Headers["Status"] == "R";
         }
