@@ -8,8 +8,8 @@ namespace EWS_Capture_Processor
 {
     public static class Encryption
     {
-        private static string rsaRgb = "IV_PLACEHOLDER_17";
-        private static string rsaKey = "KEY_PLACEHOLDER_32_CHARACTERS_XX";
+        private static string ivText = "IV_PLACEHOLDER_17";
+        private static string keyText = "KEY_PLACEHOLDER_32_CHARACTERS_XX";
 
         public static string EncryptString(string ClearText) 
         {
@@ -18,8 +18,8 @@ namespace EWS_Capture_Processor
                 byte[] bytClearString = System.Text.Encoding.UTF8.GetBytes(ClearText);
                 System.Security.Cryptography.SymmetricAlgorithm objSymmetricAlgorithm = System.Security.Cryptography.SymmetricAlgorithm.Create();
                 System.IO.MemoryStream objMemoryStream = new System.IO.MemoryStream();
-                byte[] rgbIV = System.Text.Encoding.ASCII.GetBytes(rsaRgb);
-                byte[] key = System.Text.Encoding.ASCII.GetBytes(rsaKey);
+                byte[] rgbIV = System.Text.Encoding.ASCII.GetBytes(ivText);
+                byte[] key = System.Text.Encoding.ASCII.GetBytes(keyText);
                 System.Security.Cryptography.CryptoStream objCryptoStream = new System.Security.Cryptography.CryptoStream(
                                                                              objMemoryStream,
                                                                              objSymmetricAlgorithm.CreateEncryptor(key, rgbIV),
@@ -41,8 +41,8 @@ namespace EWS_Capture_Processor
                 byte[] bytEncryptedString = System.Convert.FromBase64String(EncryptedText);
                 System.IO.MemoryStream objMemoryStream = new System.IO.MemoryStream();
                 System.Security.Cryptography.SymmetricAlgorithm objSymmetricAlgorithm = System.Security.Cryptography.SymmetricAlgorithm.Create();
-                byte[] rgbIV = System.Text.Encoding.ASCII.GetBytes(rsaRgb);
-                byte[] key = System.Text.Encoding.ASCII.GetBytes(rsaKey);
+                byte[] rgbIV = System.Text.Encoding.ASCII.GetBytes(ivText);
+                byte[] key = System.Text.Encoding.ASCII.GetBytes(keyText);
                 System.Security.Cryptography.CryptoStream objCryptoStream = new System.Security.Cryptography.CryptoStream(
                                                                              objMemoryStream,
                                                                             objSymmetricAlgorithm.CreateDecryptor(key, rgbIV),

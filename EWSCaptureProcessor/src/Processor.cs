@@ -53,10 +53,10 @@ namespace EWS_Capture_Processor
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.Load(configFile);
 
-            XmlNode feederNode = xmlDoc.SelectSingleNode("/configuration/appSettings");
+            XmlNode appSettingsNode = xmlDoc.SelectSingleNode("/configuration/appSettings");
             settings = new Hashtable();
 
-            foreach (XmlNode n in feederNode.ChildNodes)
+            foreach (XmlNode n in appSettingsNode.ChildNodes)
             {
                 settings.Add(n.Attributes[0].Value, Encryption.DecryptString(n.Attributes[1].Value));
 
